@@ -1,0 +1,4 @@
+namespace Playroom.App;
+
+/// <summary>limba interfeței</summary>
+public enum Lang { Ro, En }

@@ -1,0 +1,5 @@
+using Playroom.Core;
+namespace Playroom.App.Speech;
+
+/// <summary>ce motor de vorbit cere cititorul de ecran</summary>
+public enum OutputEngine { Nvda, Jaws, Narrator, None }
