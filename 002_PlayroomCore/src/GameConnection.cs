@@ -298,7 +298,7 @@ public sealed class ServerMessage
             // The document is disposed on return, so Body must be a clone to stay readable.
             return new ServerMessage { Type = type, Body = doc.RootElement.Clone() };
         }
-        catch (JsonException) { return null; }
+        catch (Exception e) when (e is JsonException or InvalidOperationException) { return null; }
     }
 
     /// <summary>
