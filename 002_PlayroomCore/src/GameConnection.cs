@@ -219,21 +219,24 @@ public sealed class GameConnection : IAsyncDisposable
         var pauza = PrimaPauzaMs;
         while (!_renunt)
         {
-            try { await Task.Delay(pauza); } catch { break; }
-            if (_renunt) return;
+            // DisposeAsync cancels the last read loop's token, which also ends this pause.
+            try { await Task.Delay(pauza, _cts!.Token); } catch { break; }
+            if (_renunt) break;
             try
             {
                 // No new login is done. The new socket relies on the cookie still held in
                 // _cookies. A later drop starts this cycle again from the new read loop.
                 await ConnectAsync();
                 Reconnected?.Invoke();
-                break;
+                return;
             }
             catch
             {
                 pauza = Math.Min(pauza * 2, PauzaMaximaMs);
             }
         }
+        // Disposed while retrying: no read loop is left to report it, so it is reported here.
+        Closed?.Invoke(motiv);
     }
 
     /// Trimite un mesaj în forma {t, ...fields} și întoarce adevărat, dar numai dacă soclul e deschis.
