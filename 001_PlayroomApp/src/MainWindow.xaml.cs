@@ -58,8 +58,9 @@ public partial class MainWindow : Window, IServerMessageHandler
                 _announcer.Announce(Loc.Pick("Reconectat.", "Reconnected."), true));
             await _conn.ConnectAsync();
         }
-        catch (Exception e) when (e is UriFormatException or System.Net.WebSockets.WebSocketException)
+        catch (Exception e)
         {
+            // A malformed address, a server that is not a game server, a refused socket.
             _announcer.Announce(e.Message, true);
         }
     }

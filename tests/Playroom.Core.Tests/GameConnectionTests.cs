@@ -118,8 +118,8 @@ public class GameConnectionTests(StandInServer server) : IClassFixture<StandInSe
         var (conn, _) = await RegisteredAsync();
         var chat = Next(conn, Protocol.Server.Chat);
         await conn.ConnectAsync();
-        // Two bytes a letter and an odd-length head: the 16 KB reads end inside letters.
-        var text = string.Concat(Enumerable.Repeat("ăș", 12_000));
+        // Three bytes a sign, and 16 KB is not a multiple of three: the reads end inside signs.
+        var text = new string('€', 12_000);
         Assert.True(await conn.SendAsync(Protocol.Client.ChatSend, new Dictionary<string, object?> { ["text"] = text }));
         Assert.Equal(text, (await chat).GetString("text"));
     }
