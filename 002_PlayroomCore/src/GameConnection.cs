@@ -135,10 +135,13 @@ public sealed class GameConnection : IAsyncDisposable
             Path = "/ws",
         };
 
+        // The socket of the last drop or failed try, and the last read loop's token source, are released.
+        _ws?.Dispose();
         _ws = new ClientWebSocket();
         _ws.Options.Cookies = _cookies;
         await _ws.ConnectAsync(builder.Uri, ct);
 
+        _cts?.Dispose();
         _cts = new CancellationTokenSource();
         // The call returns once the socket is open. Reading continues in the background and does
         // not wait for hello.ok.
