@@ -1,4 +1,5 @@
 using System.Text.Json;
+using System.Windows.Input;
 namespace Playroom.App.Game;
 /// <summary>
 /// Cine stă pe locul tău, dacă e cineva. Locul e indexul jucătorului în state.players.
@@ -31,25 +32,25 @@ public static class Seats
 /// </summary>
 public static class ShellKeys
 {
-    public static bool CatreJoc(System.Windows.Input.Key key, System.Windows.Input.ModifierKeys mods)
+    public static bool CatreJoc(Key key, ModifierKeys mods)
     {
         // Shift alone still goes to the game; any Alt or Ctrl combination stays with the shell,
         // whatever the key.
-        return (mods & (System.Windows.Input.ModifierKeys.Alt | System.Windows.Input.ModifierKeys.Control)) == 0;
+        return (mods & (ModifierKeys.Alt | ModifierKeys.Control)) == 0;
     }
 }
 /// <summary>Ce vede cel care nu e la rând (și privitorul): eticheta de așteptare, urmată de ce poate citi.</summary>
 public static class WaitingMenu
 {
-    public static System.Collections.Generic.List<GameAction> Build(string waitingLabel,
-        System.Collections.Generic.List<GameAction> deCitit)
+    public static List<GameAction> Build(string waitingLabel,
+        List<GameAction> deCitit)
     {
         // The hint is attached only when there are tiles to read, so an empty list gives a bare
         // label.
         GameAction label = new GameAction(waitingLabel, false, null,
             deCitit.Count > 0 ? Loc.Pick("Nu e rândul tău. Piesele tale sunt mai jos, le poți citi oricând.",
                 "Not your turn. Your tiles are below, you can read them anytime.") : null, "wait");
-        System.Collections.Generic.List<GameAction> all = new System.Collections.Generic.List<GameAction> { label };
+        List<GameAction> all = new List<GameAction> { label };
         all.AddRange(deCitit);
         return all;
     }

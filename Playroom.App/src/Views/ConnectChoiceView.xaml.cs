@@ -10,7 +10,7 @@ public partial class ConnectChoiceView : QuietUserControl
     /// Each callback is wrapped as a menu action returning an already completed task, since the
     /// menu entries take task-returning actions.
     /// </summary>
-    public ConnectChoiceView(System.Action onLan, System.Action onOnline, Announcer announcer)
+    public ConnectChoiceView(Action onLan, Action onOnline, Announcer announcer)
     {
         InitializeComponent();
         Menu.SetItems([
