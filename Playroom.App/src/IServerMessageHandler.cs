@@ -1,5 +1,4 @@
 using Playroom.Core;
-using Playroom.App.Speech;
 
 namespace Playroom.App
 {

@@ -1,5 +1,4 @@
 using System.Text.Json;
-using Playroom.App;
 using Playroom.App.Game;
 using Playroom.App.Update;
 

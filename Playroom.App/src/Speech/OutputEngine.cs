@@ -1,4 +1,3 @@
-using Playroom.Core;
 namespace Playroom.App.Speech;
 
 /// <summary>ce motor de vorbit cere cititorul de ecran</summary>

@@ -1,6 +1,3 @@
-using System.Windows;
-using Playroom.App.Speech;
-
 namespace Playroom.App.Views;
 
 // Ecran cu text: o mică casetă editabilă pentru adresa server-ului.

@@ -1,5 +1,3 @@
-using System.Windows;
-
 namespace Playroom.App.Views;
 
 // Ecranul de conectare multiplayer: server pe acest calculator sau din rețea,
